@@ -1,0 +1,13 @@
+namespace Cyletec.ActivityDataBase
+{
+    /// <summary>
+    /// Wave entry whose slots are 32768 bytes.
+    /// </summary>
+    public class WaveLargeEntry : WaveEntryBase
+    {
+        public WaveLargeEntry(int entrySize)
+            : base(WaveSetType.Large, entrySize)
+        {
+        }
+    }
+}
