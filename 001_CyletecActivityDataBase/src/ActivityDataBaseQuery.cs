@@ -6,9 +6,9 @@ namespace Cyletec.ActivityDataBase
     {
         public class ActivityDataBaseQuery : QueryBase
         {
-            [YamlAlias("sound")]
+            [YamlMember(Alias = "sound")]
             public string Sound { get; set; }
-            [YamlAlias("led")]
+            [YamlMember(Alias = "led")]
             public string RgbLed { get; set; }
 
             public ActivityEntry ToEntry(ushort rgbLedIndex, ushort waveIndex, WaveEntryBase.WaveSetType waveSetType)

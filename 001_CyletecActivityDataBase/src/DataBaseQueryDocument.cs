@@ -8,11 +8,11 @@ namespace Cyletec.ActivityDataBase
     public partial class DataBaseQueryDocument : YamlSerializableDocument<DataBaseQueryDocument>
     {
         // クエリーを格納するリストのルートを指す変数です
-        [YamlAlias("leds")]
+        [YamlMember(Alias = "leds")]
         public List<RgbLedPatternDataBaseQuery> RgbLedPatternQueryList { get; set; }
-        [YamlAlias("sounds")]
+        [YamlMember(Alias = "sounds")]
         public List<WaveDataBaseQuery> WaveDataBaseQueryList { get; set; }
-        [YamlAlias("activities")]
+        [YamlMember(Alias = "activities")]
         public List<ActivityDataBaseQuery> ActivityDataBaseQueryList { get; set; }
 
         public DataBaseQueryDocument()

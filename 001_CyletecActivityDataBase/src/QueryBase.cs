@@ -11,17 +11,17 @@ namespace Cyletec.ActivityDataBase
         public class QueryBase
         {
             // シリアルフラッシュ内のインデックス指定です
-            [YamlAlias("slotno")]
+            [YamlMember(Alias = "slotno")]
             public int? SlotNumber { get; set; }
 
             // ActivityEntry / RgbLedPatternEntry で定義されている EntrySet.Header に格納する内容です
-            [YamlAlias("tag")]
+            [YamlMember(Alias = "tag")]
             public string Tag { get; set; }
 
             /// <summary>
             /// An omitted owner defaults to Application (0).
             /// </summary>
-            [YamlAlias("owner")]
+            [YamlMember(Alias = "owner")]
             public EntryBase.OwnerId OwnerId { get; set; }
         }
     }

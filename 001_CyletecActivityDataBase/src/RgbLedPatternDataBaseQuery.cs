@@ -9,10 +9,10 @@ namespace Cyletec.ActivityDataBase
     {
         public class RgbLedPatternDataBaseQuery : QueryBase
         {
-            [YamlAlias("file")]
+            [YamlMember(Alias = "file")]
             public string FilePath { get; set; }
 
-            [YamlAlias("id")]
+            [YamlMember(Alias = "id")]
             public string Alias { get; set; }
 
             // FilePath は basePath のファイルがあるディレクトリからの相対パスで書く想定になっている

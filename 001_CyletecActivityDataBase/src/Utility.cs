@@ -10,6 +10,12 @@ namespace Cyletec.ActivityDataBase
     /// </summary>
     public class Utility
     {
+        // Shift_JIS needs the code-page encodings registered on .NET.
+        static Utility()
+        {
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+        }
+
         /// <summary>
         /// 構造体をbyte列に変換する
         /// </summary>

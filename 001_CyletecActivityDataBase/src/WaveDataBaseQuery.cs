@@ -9,11 +9,11 @@ namespace Cyletec.ActivityDataBase
     {
         public class WaveDataBaseQuery : QueryBase
         {
-            [YamlAlias("file")]
+            [YamlMember(Alias = "file")]
             public string FilePath { get; set; }
-            [YamlAlias("id")]
+            [YamlMember(Alias = "id")]
             public string Alias { get; set; }
-            [YamlAlias("sizetype")]
+            [YamlMember(Alias = "sizetype")]
             public WaveEntryBase.WaveSetType WaveSet { get; set; }
 
             public WaveDataBaseQuery()

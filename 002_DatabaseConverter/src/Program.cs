@@ -37,6 +37,10 @@ namespace DatabaseConverter
 					.ConvertToIntelHex32(db);
 
 				intelhex.SaveToFile(opt.OutputHexFilePath, 0xF9);
+				if (opt.OutputBinFilePath != null)
+				{
+					intelhex.SaveToBinaryFile(opt.OutputBinFilePath);
+				}
 			}
 			catch (Exception ex)
 			{

@@ -170,13 +170,13 @@ namespace Cyletec
         /// The YAML key is capitalised while the property is not, so the alias keeps the document
         /// key stable.
         /// </summary>
-        [YamlAlias("ProductTypeMain")]
+        [YamlMember(Alias = "ProductTypeMain")]
         public ProductTypeMain productTypeMain { get; set; }
 
-        [YamlAlias("ProductTypeSub")]
+        [YamlMember(Alias = "ProductTypeSub")]
         public ProductTypeSub productTypeSub { get; set; }
 
-        [YamlAlias("ModelInformation")]
+        [YamlMember(Alias = "ModelInformation")]
         public ModelInformation modelInformation { get; set; }
 
         public Vector3 AccelerometerZeroOffset { get; set; }

@@ -67,6 +67,24 @@ namespace HexUtility
 		}
 
 		/// <summary>
+		/// 指定ファイルにデータをバイナリで保存する
+		/// </summary>
+		/// <param name="saveFilePath">保存ファイルパス</param>
+		public void SaveToBinaryFile(string saveFilePath)
+		{
+			// The image runs from the lowest address to the end of the highest entry, and the
+			// gaps between entries stay 0xFF.
+			uint startAddress = BinaryEntryList.Select(entry => entry.Address).DefaultIfEmpty().Min();
+			uint endAddress = BinaryEntryList.Select(entry => entry.Address + (uint)entry.ByteData.Length).DefaultIfEmpty().Max();
+			byte[] image = Enumerable.Repeat((byte)0xFF, (int)(endAddress - startAddress)).ToArray();
+			foreach (var entry in BinaryEntryList)
+			{
+				entry.ByteData.CopyTo(image, entry.Address - startAddress);
+			}
+			File.WriteAllBytes(saveFilePath, image);
+		}
+
+		/// <summary>
 		/// バイナリ記録列をレコードクラスのリストへ変換する
 		/// </summary>
 		/// <param name="binaryEntryList">バイナリ記録列リスト</param>
@@ -317,7 +335,7 @@ namespace HexUtility
 						return new ExtendedLinearAddressRecord(DataBytes);
 
 					case IntelHexRecord.RecordType.StartLinearAddress:
-						return new StartLinearAddressRecord();
+						return new StartLinearAddressRecord(DataBytes);
 
 					default:
 						return null;
@@ -448,6 +466,16 @@ namespace HexUtility
 				base()
 			{
 				Initialize(RecordType.StartLinearAddress, 0, new byte[0]);
+			}
+
+			/// <summary>
+			/// コンストラクタ
+			/// </summary>
+			/// <param name="dataBytes">データバイト列</param>
+			public StartLinearAddressRecord(byte[] dataBytes) :
+				base()
+			{
+				Initialize(RecordType.StartLinearAddress, 0, dataBytes);
 			}
 		}
 		// *********************************************

@@ -1,4 +1,4 @@
-using HexUtility.IntelHex32;
+using static HexUtility.IntelHex32;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,7 +31,7 @@ namespace HexViewer
             {
                 switch (record.Type)
                 {
-                    case IntelHexRecord.RecordType.DATA:
+                    case IntelHexRecord.RecordType.Data:
                         {
                             var dataRecord = (DataRecord)record;
                             // Addition binds tighter than &, so the mask applies to the whole sum
@@ -50,16 +50,16 @@ namespace HexViewer
                                 $"({dataRecord.DataLength} Byte)");
                         }
                         break;
-                    case IntelHexRecord.RecordType.EOF:
+                    case IntelHexRecord.RecordType.EndOfRecord:
                         Console.WriteLine("End of Record");
                         break;
-                    case IntelHexRecord.RecordType.EXTENDED_LINEAR_ADDRESS:
+                    case IntelHexRecord.RecordType.ExtendedLinearAddress:
                         {
                             var extRecord = (ExtendedLinearAddressRecord)record;
                             highAddress = extRecord.ExtendedAddress;
                         }
                         break;
-                    case IntelHexRecord.RecordType.START_LINEAR_ADDRESS:
+                    case IntelHexRecord.RecordType.StartLinearAddress:
                         break;
                 }
             }

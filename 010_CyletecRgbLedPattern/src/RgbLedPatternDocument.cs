@@ -8,13 +8,13 @@ namespace Cyletec.RgbLedPattern
 {
     public class RgbLedPatternDocument : YamlSerializableDocument<RgbLedPatternDocument>
     {
-        [YamlAlias("header")]
+        [YamlMember(Alias = "header")]
         public RgbLedPatternHeader Header { get; set; }
 
-        [YamlAlias("datainfo")]
+        [YamlMember(Alias = "datainfo")]
         public DataInfomation DataInfo { get; set; }
 
-        [YamlAlias("colornotes")]
+        [YamlMember(Alias = "colornotes")]
         public List<ColorNote> ColorNoteList { get; set; }
 
         public RgbLedPatternFormat ToRgbLedPatternFormat()
@@ -42,25 +42,25 @@ namespace Cyletec.RgbLedPattern
 
         public class RgbLedPatternHeader
         {
-            [YamlAlias("formatversion")]
+            [YamlMember(Alias = "formatversion")]
             public byte FormatVersion { get; set; }
         }
 
         public class DataInfomation
         {
-            [YamlAlias("colortype")]
+            [YamlMember(Alias = "colortype")]
             public byte ColorType { get; set; }
-            [YamlAlias("repeat")]
+            [YamlMember(Alias = "repeat")]
             public byte Repeat { get; set; }
         }
 
         public class ColorNote
         {
-            [YamlAlias("duration")]
+            [YamlMember(Alias = "duration")]
             public byte Duration { get; set; }
-            [YamlAlias("modulation")]
+            [YamlMember(Alias = "modulation")]
             public byte Modulation { get; set; }
-            [YamlAlias("rgb")]
+            [YamlMember(Alias = "rgb")]
             public string RgbString { get; set; }
 
             public RgbLedPatternFormat.ColorNote ToColorNoteFormat()

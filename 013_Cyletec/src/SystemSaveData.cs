@@ -80,46 +80,46 @@ namespace Cyletec
 		/// The YAML key matches the property name. Each property reads and writes straight through
 		/// to the packed struct.
 		/// </summary>
-		[YamlAlias("StepCounts")]
+		[YamlMember(Alias = "StepCounts")]
 		public uint StepCounts { get { return systemSaveDataSet.StepCounts; } set { systemSaveDataSet.StepCounts = value; } }
 
-		[YamlAlias("CatchCounts")]
+		[YamlMember(Alias = "CatchCounts")]
 		public uint CatchCounts { get { return systemSaveDataSet.CatchCounts; } set { systemSaveDataSet.CatchCounts = value; } }
 
-		[YamlAlias("VisitCounts")]
+		[YamlMember(Alias = "VisitCounts")]
 		public uint VisitCounts { get { return systemSaveDataSet.VisitCounts; } set { systemSaveDataSet.VisitCounts = value; } }
 
-		[YamlAlias("WinBattles")]
+		[YamlMember(Alias = "WinBattles")]
 		public uint WinBattles { get { return systemSaveDataSet.WinBattles; } set { systemSaveDataSet.WinBattles = value; } }
 
-		[YamlAlias("Buddy")]
+		[YamlMember(Alias = "Buddy")]
 		public BuddyType Buddy { get { return systemSaveDataSet.Buddy; } set { systemSaveDataSet.Buddy = value; } }
 
-		[YamlAlias("MuteSetting")]
+		[YamlMember(Alias = "MuteSetting")]
 		public MuteSettingType MuteSetting { get { return systemSaveDataSet.MuteSetting; } set { systemSaveDataSet.MuteSetting = value; } }
 
-		[YamlAlias("ContentsState")]
+		[YamlMember(Alias = "ContentsState")]
 		public ContentsStateType ContentsState { get { return systemSaveDataSet.ContentsState; } set { systemSaveDataSet.ContentsState = value; } }
 
-		[YamlAlias("StepCounterState")]
+		[YamlMember(Alias = "StepCounterState")]
 		public StepCounterStateType StepCounterState { get { return systemSaveDataSet.StepCounterState; } set { systemSaveDataSet.StepCounterState = value; } }
 
-		[YamlAlias("DataBaseIdentificationVersion")]
+		[YamlMember(Alias = "DataBaseIdentificationVersion")]
 		public Int32 DataBaseIdentificationVersion { get { return systemSaveDataSet.DataBaseIdentificationVersion; } set { systemSaveDataSet.DataBaseIdentificationVersion = value; } }
 
-		[YamlAlias("NextCoaxStepCounts")]
+		[YamlMember(Alias = "NextCoaxStepCounts")]
 		public uint NextCoaxStepCounts { get { return systemSaveDataSet.NextCoaxStepCounts; } set { systemSaveDataSet.NextCoaxStepCounts = value; } }
 
-		[YamlAlias("CoaxStepCountCoefficient")]
+		[YamlMember(Alias = "CoaxStepCountCoefficient")]
 		public uint CoaxStepCountCoefficient { get { return systemSaveDataSet.CoaxStepCountCoefficient; } set { systemSaveDataSet.CoaxStepCountCoefficient = value; } }
 
-		[YamlAlias("CoaxParameter1")]
+		[YamlMember(Alias = "CoaxParameter1")]
 		public uint CoaxParameter1 { get { return systemSaveDataSet.CoaxParameter1; } set { systemSaveDataSet.CoaxParameter1 = value; } }
 
-		[YamlAlias("CoaxParameter2")]
+		[YamlMember(Alias = "CoaxParameter2")]
 		public uint CoaxParameter2 { get { return systemSaveDataSet.CoaxParameter2; } set { systemSaveDataSet.CoaxParameter2 = value; } }
 
-		[YamlAlias("CoaxParameter3")]
+		[YamlMember(Alias = "CoaxParameter3")]
 		public uint CoaxParameter3 { get { return systemSaveDataSet.CoaxParameter3; } set { systemSaveDataSet.CoaxParameter3 = value; } }
 
         /// <summary>
