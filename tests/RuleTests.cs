@@ -107,7 +107,7 @@ namespace Cyletec.Tests
         public void RgbLedPatternFormat_PacksNibblesAndKeepsFiveBitCounts()
         {
             var format = new RgbLedPatternFormat { Version = RgbLedPatternFormat.FormatType.Version0, Color = RgbLedPatternFormat.ColorType.Rgb12Bit, Repeat = 40 };
-            for (int i = 0; i < 33; i++)
+            for (int i = 0; i < 32; i++)
             {
                 format.ColorNotes.Add(new RgbLedPatternFormat.ColorNote
                 {
@@ -117,7 +117,11 @@ namespace Cyletec.Tests
                 });
             }
 
-            Assert.Equal(new byte[] { 0x00, 0x07, 0x01, 0x08, 0x01, 0xA3, 0x15 }, format.ToByteArray());
+            Assert.Throws<Exception>(() => format.ToByteArray());
+            format.ColorNotes.RemoveAt(0);
+            byte[] bytes = format.ToByteArray();
+            Assert.Equal(new byte[] { 0x00, 97, 0x1F, 0x08, 0x01, 0xA3, 0x15 }, bytes[..7]);
+            Assert.Equal(97, bytes.Length);
         }
     }
 }

@@ -338,7 +338,7 @@ namespace HexUtility
 						return new StartLinearAddressRecord(DataBytes);
 
 					default:
-						return null;
+						throw new Exception(string.Format("対応していないレコード種別です。 (レコード種別:{0:X2})", (byte)Type));
 				}
 			}
 		}

@@ -41,9 +41,9 @@ namespace HexViewer
                             int endAddress = address + dataRecord.DataLength;
 
                             int startSector = address / 0x1000;
-                            // The end address is one past the last byte. A record at 0x0FF0 of 16
-                            // bytes ends at 0x1000 and so reports sector 1.
-                            int endSector = endAddress / 0x1000;
+                            // The end address is one past the last byte, so the sector of the
+                            // last byte is taken: a record at 0x0FF0 of 16 bytes reports sector 0.
+                            int endSector = (endAddress - 1) / 0x1000;
 
                             Console.WriteLine($"Address: 0x{address:X8} - 0x{endAddress:X8}, " +
                                 $"0x{startSector:X4} - 0x{endSector:X4} " +

@@ -136,9 +136,9 @@ namespace Cyletec.RgbLedPattern
         public byte DataSize { get { return (byte)CalculateDataSize(this); } }
 
         /// <summary>
-        /// always calculate
+        /// always calculate; the count field has 5 bits, so more than 31 notes are refused
         /// </summary>
-        public byte NoteCount { get { return (byte)(ColorNotes.Count & 0b11111); } }
+        public byte NoteCount { get { return ColorNotes.Count <= 0b11111 ? (byte)ColorNotes.Count : throw new Exception(string.Format("colornotes の数 ({0}) が上限の 31 を超えています。", ColorNotes.Count)); } }
 
 
         /// <summary>
@@ -222,8 +222,7 @@ namespace Cyletec.RgbLedPattern
                 );
             stream.WriteByte((byte)(Repeat & 0b011111));
 
-            // NoteCount is the list count modulo 32, so only that many notes are written: 33 notes
-            // write just 1 and 32 write none, which keeps the output in step with DataSize.
+            // NoteCount is the list count, so every note is written, in step with DataSize.
             foreach (var n in ColorNotes.Take(NoteCount))
             {
                 n.WriteToStream(stream);

@@ -90,7 +90,7 @@ namespace Cyletec
 
             // Opening throws if another process holds the file locked, rather than returning
             // false.
-            using (Stream FileStream = new FileStream(fileName, FileMode.Open))
+            using (Stream FileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 // A null resolver keeps the reader from fetching external resources while probing.
                 XmlReader reader = new XmlTextReader(FileStream) { XmlResolver = null };

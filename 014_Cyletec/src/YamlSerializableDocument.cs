@@ -59,7 +59,8 @@ namespace Cyletec
                 Deserializer deserializer = new Deserializer();
                 serializableYamlDocument = deserializer.Deserialize<T>(reader);
             }
-            // An empty YAML document can yield null here, which then throws when the name is set.
+            // An empty YAML document yields null, which is refused here.
+            if (serializableYamlDocument == null) throw new InvalidDataException("Load file (" + fileName + ") is empty.");
             serializableYamlDocument.FileName = fileName;
 
             return serializableYamlDocument;
