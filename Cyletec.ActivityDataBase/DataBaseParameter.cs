@@ -120,7 +120,7 @@ namespace Cyletec.ActivityDataBase
             // ActivityDataBaseの配置情報を定義する
             ActivityDataBase = new DataBaseParameter(
                 ActivityDataBaseSectionStartAddress,
-                SoundEntrySizeMax,
+                ActivityEntrySizeMax,
                 ActivityEntryMaxCount
                 );
 
@@ -163,7 +163,7 @@ namespace Cyletec.ActivityDataBase
             // 終了アドレスを算出してから、引数設定する
             RuntimeActivityDataBase = new DataBaseParameter(
                 AlignUp(WaveLargeEntryDataBase.EndAddress, SerialFlashSectorSize),
-                SoundEntrySizeMax,
+                RuntimeActivityEntrySizeMax,
                 RuntimeActivityEntryMaxCount
                 );
             // Each runtime region begins on a 4 KiB sector boundary, so it can be erased on its

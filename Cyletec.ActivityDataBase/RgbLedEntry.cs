@@ -7,7 +7,7 @@ namespace Cyletec.ActivityDataBase
     public class RgbLedEntry : EntryBase
     {
         // このクラスで定義されている EntrySet 構造体の最大サイズです（バイト）
-        public const int SizeByteMax = 128;
+        public const int SizeByteMax = DataBaseParameter.RgbLedEntrySizeMax;
 
         // RgbLedPatternエントリの固有定義です
         [StructLayout(LayoutKind.Sequential, Pack = 1)]

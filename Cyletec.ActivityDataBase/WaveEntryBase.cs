@@ -8,13 +8,9 @@ namespace Cyletec.ActivityDataBase
     public class WaveEntryBase : EntryBase
     {
         // このクラスによって定義されている、SmallWaveなどのデータベース格納最大量
-        public const int WaveSetSmallSizeMax = 8192;
-        /// <summary>
-        /// These limits must match the WaveSmall, WaveMedium and WaveLarge entry sizes in
-        /// DataBaseParameter, because a slot is exactly this long.
-        /// </summary>
-        public const int WaveSetMediumSizeMax = 16384;
-        public const int WaveSetLargeSizeMax = 32768;
+        public const int WaveSetSmallSizeMax = DataBaseParameter.WaveSmallEntrySizeMax;
+        public const int WaveSetMediumSizeMax = DataBaseParameter.WaveMediumEntrySizeMax;
+        public const int WaveSetLargeSizeMax = DataBaseParameter.WaveLargeEntrySizeMax;
 
         // SmallWaveなどの種類指定情報
         public enum WaveSetType : byte

@@ -48,7 +48,7 @@ namespace FactorySettingCreatorForInspect
 
                 var settingBin = settings.ToBinary(ConvertStringToBytes(option.BTSign), ConvertStringToBytes(option.CertPublicKey));
                 HexUtility.IntelHex32 hex = new HexUtility.IntelHex32();
-                hex.AddBinaryEntry(0xFF040000u, settingBin);
+                hex.AddBinaryEntry(Cyletec.FactorySettings.FactorySettingBaseAddress, settingBin);
                 // The image is named after the first six hex digits of the SHA1; for a hash
                 // starting "3fa9c1..." the file is "3fa9c1.hex" in the working directory.
                 hex.SaveToFile(Path.GetFullPath(hash.Substring(0, HexFileNameLength) + ".hex"), 0xF9);

@@ -35,7 +35,7 @@ namespace FactorySettingsGenerator
                 var bin = fs.ToBinary();
 
                 var ihex = new HexUtility.IntelHex32();
-                ihex.AddBinaryEntry(0xff040000, bin);
+                ihex.AddBinaryEntry(FactorySettings.FactorySettingBaseAddress, bin);
                 ihex.SaveToFile(options.OutputHexFilePath, 0xf9);
             }
             Console.WriteLine("[Success]");

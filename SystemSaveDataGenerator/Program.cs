@@ -35,7 +35,7 @@ namespace SystemSaveDataGenerator
 
                 var intelHex = new IntelHex32();
                 // The whole binary image is placed starting at the fixed address 0xFF041000.
-                intelHex.AddBinaryEntry(0xFF041000, systemSaveData.ToByteArray());
+                intelHex.AddBinaryEntry(SystemSaveData.SystemSaveDataBaseAddress, systemSaveData.ToByteArray());
                 intelHex.SaveToFile(option.OutputPath, 0xF9);
                 return 0;
             }
