@@ -33,12 +33,11 @@ namespace HexViewer
                 {
                     case IntelHexRecord.RecordType.Data:
                         {
-                            var dataRecord = (DataRecord)record;
                             // Addition binds tighter than &, so the mask applies to the whole sum
                             // and keeps only the low 24 bits. For example, high 0x0801 and offset
                             // 0x2000 give 0x08012000 & 0x00FFFFFF = 0x012000.
                             int address = (highAddress << 16) + record.OffsetAddress & 0x00FFFFFF;
-                            int endAddress = address + dataRecord.DataLength;
+                            int endAddress = address + record.DataLength;
 
                             int startSector = address / 0x1000;
                             // The end address is one past the last byte, so the sector of the
@@ -47,7 +46,7 @@ namespace HexViewer
 
                             Console.WriteLine($"Address: 0x{address:X8} - 0x{endAddress:X8}, " +
                                 $"0x{startSector:X4} - 0x{endSector:X4} " +
-                                $"({dataRecord.DataLength} Byte)");
+                                $"({record.DataLength} Byte)");
                         }
                         break;
                     case IntelHexRecord.RecordType.EndOfRecord:
