@@ -317,7 +317,7 @@ namespace Cyletec
         {
             // Unset serials occupy the full 16-byte slot as 0xFF.
             if (string.IsNullOrEmpty(str)) return NewInvalidBytes(SerialNumberSizeByte);
-            return Encoding.UTF8.GetBytes(SerialNumber);
+            return Encoding.UTF8.GetBytes(str);
         }
 
         /// <summary>

@@ -140,13 +140,12 @@ namespace Cyletec
         }
 
         /// <summary>
-        /// The buffer is padding bytes long and must be at least Marshal.SizeOf(obj), because
+        /// The buffer is arraySize bytes long and must be at least Marshal.SizeOf(obj), because
         /// StructureToPtr writes the full struct. Any bytes past the struct stay 0xFF.
         /// </summary>
-        static byte[] StructureToByteArray(object obj, int padding)
+        static byte[] StructureToByteArray(object obj, int arraySize)
         {
-            int size = Marshal.SizeOf(obj);
-            byte[] data = NewInvalidBytes(padding);
+            byte[] data = NewInvalidBytes(arraySize);
             // The array is pinned so the garbage collector cannot move it while unmanaged code
             // writes through its address.
             GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);

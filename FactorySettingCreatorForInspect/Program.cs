@@ -187,8 +187,8 @@ namespace FactorySettingCreatorForInspect
             ProgramOption option = new ProgramOption();
             for (int i = 0; i < args.Length; i++)
             {
-                var v = args[i];
-                switch (v)
+                var arg = args[i];
+                switch (arg)
                 {
                     case @"--in":
                         string input = GetOptionParameter(args[i], args, i + 1);

@@ -55,10 +55,10 @@ namespace FilledHexGenerator
                 {
                     case "--address":
                         {
-                            var tmp = GetOptionParameter(args[i], args, i + 1);
+                            var param = GetOptionParameter(args[i], args, i + 1);
                             // The address is parsed as hexadecimal without a "0x" prefix.
                             // AllowHexSpecifier rejects the prefix, so "8000" means 0x8000.
-                            option.StartAddress = uint.Parse(tmp, System.Globalization.NumberStyles.AllowHexSpecifier);
+                            option.StartAddress = uint.Parse(param, System.Globalization.NumberStyles.AllowHexSpecifier);
                             // Skips the value that was just consumed so it is not read as an
                             // option.
                             i++;
@@ -66,27 +66,27 @@ namespace FilledHexGenerator
                         }
                     case "--fillData":
                         {
-                            var tmp = GetOptionParameter(args[i], args, i + 1);
+                            var param = GetOptionParameter(args[i], args, i + 1);
                             // The fill byte is hexadecimal in the range 00 to FF; a larger value
                             // makes byte.Parse throw.
-                            option.FillData = byte.Parse(tmp, System.Globalization.NumberStyles.AllowHexSpecifier);
+                            option.FillData = byte.Parse(param, System.Globalization.NumberStyles.AllowHexSpecifier);
                             i++;
                             break;
                         }
                     case "--size":
                         {
-                            var tmp = GetOptionParameter(args[i], args, i + 1);
+                            var param = GetOptionParameter(args[i], args, i + 1);
                             // Unlike the address and fill byte, the size is parsed as decimal.
-                            option.Size = uint.Parse(tmp);
+                            option.Size = uint.Parse(param);
                             i++;
                             break;
                         }
                     case "--out":
                         {
-                            var tmp = GetOptionParameter(args[i], args, i + 1);
+                            var param = GetOptionParameter(args[i], args, i + 1);
                             // A relative path is resolved against the current directory when
                             // parsed.
-                            option.OutputPath = System.IO.Path.GetFullPath(tmp);
+                            option.OutputPath = System.IO.Path.GetFullPath(param);
                             i++;
                             break;
                         }
